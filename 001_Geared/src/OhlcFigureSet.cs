@@ -1,0 +1,151 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+
+/// <summary>
+/// Holds the three figures of one OHLC tick: a vertical high-low line, an open tick to the left of
+/// centre at baseY, and a close tick to the right at midY. For example, left 10 and width 8 put the
+/// vertical line at x 14, the open tick from 10 to 14 and the close tick from 14 to 18.
+/// </summary>
+internal class OhlcFigureSet
+{
+	private PathFigure highLowFigure;
+
+	private PathFigure openFigure;
+
+	private PathFigure closeFigure;
+
+	private LineSegment highLowSegment;
+
+	private LineSegment openSegment;
+
+	private LineSegment closeSegment;
+
+	private double baseY;
+
+	private double highY;
+
+	private double midY;
+
+	private double lowY;
+
+	private double width;
+
+	private double left;
+
+	public double GetBaseY() => baseY;
+
+	public void SetBaseY(double value)
+	{
+		baseY = value;
+	}
+
+	public double GetHighY()
+	{
+		return highY;
+	}
+
+	public void SetHighY(double value)
+	{
+		highY = value;
+	}
+
+	public double GetMidY()
+	{
+		return midY;
+	}
+
+	public void SetMidY(double value)
+	{
+		midY = value;
+	}
+
+	public double GetLowY()
+	{
+		return lowY;
+	}
+
+	public void SetLowY(double value)
+	{
+		lowY = value;
+	}
+
+	public double GetWidth()
+	{
+		return width;
+	}
+
+	public void SetWidth(double value)
+	{
+		width = value;
+	}
+
+	public double GetLeft()
+	{
+		return left;
+	}
+
+	public void SetLeft(double value)
+	{
+		left = value;
+	}
+
+	/// <summary>
+	/// The figure fields stay null until UpdateFigures has run once, so call that first. Each call
+	/// returns a new array holding the same figure objects.
+	/// </summary>
+	public PathFigure[] GetFigures()
+	{
+		return new PathFigure[3] { highLowFigure, openFigure, closeFigure };
+	}
+
+	public void UpdateFigures(bool animate, TimeSpan speed)
+	{
+		EnsureFigures();
+		// Animations change the existing figures in place, so any geometry that already holds them
+		// follows without re-adding.
+		if (animate)
+		{
+			highLowFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetHighY()), speed));
+			highLowSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetLowY()), speed));
+			openFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft(), GetBaseY()), speed));
+			openSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetBaseY()), speed));
+			closeFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetMidY()), speed));
+			closeSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth(), GetMidY()), speed));
+			return;
+		}
+		highLowFigure.StartPoint = new Point(GetLeft() + GetWidth() / 2.0, GetHighY());
+		highLowSegment.Point = new Point(GetLeft() + GetWidth() / 2.0, GetLowY());
+		openFigure.StartPoint = new Point(GetLeft(), GetBaseY());
+		openSegment.Point = new Point(GetLeft() + GetWidth() / 2.0, GetBaseY());
+		closeFigure.StartPoint = new Point(GetLeft() + GetWidth() / 2.0, GetMidY());
+		closeSegment.Point = new Point(GetLeft() + GetWidth(), GetMidY());
+	}
+
+	/// <summary>
+	/// The figures are built only once so that they keep their place in whatever geometry they were
+	/// added to.
+	/// </summary>
+	private void EnsureFigures()
+	{
+		if (highLowFigure == null)
+		{
+			highLowSegment = new LineSegment();
+			openSegment = new LineSegment();
+			closeSegment = new LineSegment();
+			highLowFigure = new PathFigure
+			{
+				Segments = new PathSegmentCollection(1) { highLowSegment }
+			};
+			openFigure = new PathFigure
+			{
+				Segments = new PathSegmentCollection(1) { openSegment }
+			};
+			closeFigure = new PathFigure
+			{
+				Segments = new PathSegmentCollection(1) { closeSegment }
+			};
+		}
+	}
+}
