@@ -164,6 +164,9 @@ namespace TCPManager
                     if ( recLen == 0 ) return -1;
                     return recLen;
                 }
+                // A socket already closed through Enable is reported as a failure, so its
+                // listener drops it.
+                catch ( ObjectDisposedException ) { return -1; }
                 if ( 0 == result )
                     return recLen;
 

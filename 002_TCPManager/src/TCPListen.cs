@@ -104,6 +104,9 @@ namespace TCPManager
                 }
             }
             catch ( System.Net.Sockets.SocketException ) {}
+            // Before Bind, Accept throws InvalidOperationException; after Close, Select throws
+            // ObjectDisposedException, which derives from it.
+            catch ( InvalidOperationException ) {}
 
             // Runs even when Select or Accept threw, so existing clients keep being serviced.
             SConns_Poll();
