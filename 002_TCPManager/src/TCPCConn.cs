@@ -114,9 +114,10 @@ namespace TCPManager
                         IsConnected = true;
                     }
                     else {
-                        // A failed attempt is retried on the same socket without the one-second
-                        // delay.
-                        if ( sock.Poll( 0 , SelectMode.SelectError ) ) {
+                        // A failed attempt leaves the socket writable but not connected (Connected
+                        // is read after the Poll, so a connection made in between is not taken for
+                        // a failure); it goes back to Not_Connect at once, on the same socket.
+                        if ( sock.Poll( 0 , SelectMode.SelectWrite ) && !sock.Connected ) {
                             state = STATE.Not_Connect;
                         }
                     }

@@ -84,6 +84,33 @@ public class ConnectionTests
     }
 
     [Fact]
+    public void ClientEnabledBeforeItsServerConnectsOnceTheServerListens() {
+        var ep = FreeEndPoint();
+        var connected = new ManualResetEventSlim();
+        var replies = new BlockingCollection<string>();
+        var client = new TCPCConn( ep , ( conn , inBuf ) => {
+            int len = LineLength( inBuf );
+            if ( len > 0 ) {
+                replies.Add( Text( inBuf , len ) );
+                conn.Enable = false;
+            }
+            return len;
+        } );
+        client.ConnectEvent += conn => {
+            if ( !conn.IsConnected ) return;
+            connected.Set();
+            conn.SendPacket( Bytes( "hello\n" ) );
+        };
+        client.Enable = true;
+
+        Assert.False( connected.Wait( TimeSpan.FromSeconds( 2 ) ) );
+        var listen = EchoServer( ep , null );
+        listen.Enable = true;
+        Assert.Equal( "hello\n" , Next( replies ) );
+        listen.Enable = false;
+    }
+
+    [Fact]
     public void PacketsCrossInOrderWhenOnlyPartIsTakenAndWaitForTheirWholeLine() {
         var ep = FreeEndPoint();
         var listen = EchoServer( ep , null );
