@@ -65,6 +65,8 @@ namespace LiveCharts.Geared
             _random = new Random();
             Trackers = new Dictionary<ISeriesView, PointTracker>();
             NoisyCollectionChanged += OnNoisyCollectionChanged;
+            EvaluatesLimits = true;
+            Quality = Quality.High;
         }
 
         private Dictionary<ISeriesView, PointTracker> Trackers { get; set; }
