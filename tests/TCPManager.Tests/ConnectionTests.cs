@@ -43,11 +43,12 @@ public class ConnectionTests
         };
         listen.Enable = true;
         var replies = new BlockingCollection<string>();
+        int count = 0;
         var client = new TCPCConn( ep , ( conn , inBuf ) => {
             int len = LineLength( inBuf );
             if ( len > 0 ) {
                 replies.Add( Text( inBuf , len ) );
-                if ( replies.Count == 1 ) conn.SendPacket( Bytes( "second\n" ) );
+                if ( ++count == 1 ) conn.SendPacket( Bytes( "second\n" ) );
                 else conn.Enable = false;
             }
             return len;
