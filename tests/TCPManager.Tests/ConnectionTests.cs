@@ -17,10 +17,7 @@ public class ConnectionTests
         var listen = EchoServer( ep , lines );
         listen.ConnectAction = conn => accepted.Add( (conn.IsConnected, conn.Enable) );
         listen.Enable = true;
-        var client = new TCPCConn( ep , ( conn , inBuf ) => {
-            conn.Enable = false;
-            return inBuf.Length;
-        } );
+        var client = OneReplyClient( ep , new BlockingCollection<string>() );
         client.ConnectEvent += conn => {
             if ( conn.IsConnected ) conn.SendPacket( Bytes( "hello\n" ) );
         };
@@ -89,14 +86,7 @@ public class ConnectionTests
         var ep = FreeEndPoint();
         var connected = new ManualResetEventSlim();
         var replies = new BlockingCollection<string>();
-        var client = new TCPCConn( ep , ( conn , inBuf ) => {
-            int len = LineLength( inBuf );
-            if ( len > 0 ) {
-                replies.Add( Text( inBuf , len ) );
-                conn.Enable = false;
-            }
-            return len;
-        } );
+        var client = OneReplyClient( ep , replies );
         client.ConnectEvent += conn => {
             if ( !conn.IsConnected ) return;
             connected.Set();

@@ -41,6 +41,20 @@ static class Loopback
         return listen;
     }
 
+    /// <summary>
+    /// A client that hands the first whole line it gets to replies, then closes.
+    /// </summary>
+    public static TCPCConn OneReplyClient( IPEndPoint ep , BlockingCollection<string> replies ) {
+        return new TCPCConn( ep , ( conn , inBuf ) => {
+            int len = LineLength( inBuf );
+            if ( len > 0 ) {
+                replies.Add( Text( inBuf , len ) );
+                conn.Enable = false;
+            }
+            return len;
+        } );
+    }
+
     public static T Next<T>( BlockingCollection<T> queue , double seconds = 10 ) {
         Assert.True( queue.TryTake( out T item , TimeSpan.FromSeconds( seconds ) ) , "timed out" );
         return item;

@@ -69,14 +69,7 @@ public class ReconnectTests
         listen.Enable = true;
         var sockets = new BlockingCollection<Socket>();
         var replies = new BlockingCollection<string>();
-        var client = new TCPCConn( ep , ( conn , inBuf ) => {
-            int len = LineLength( inBuf );
-            if ( len > 0 ) {
-                replies.Add( Text( inBuf , len ) );
-                conn.Enable = false;
-            }
-            return len;
-        } );
+        var client = OneReplyClient( ep , replies );
         client.ConnectEvent += conn => {
             if ( conn.IsConnected ) sockets.Add( conn.sock );
         };
