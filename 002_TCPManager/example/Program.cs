@@ -5,13 +5,13 @@ using System.Threading;
 using TCPManager;
 
 // One packet is one text line ending in '\n'.
-static int ParseLine( TCPConn conn , byte[] inBuf ) {
+static int LineLength( byte[] inBuf ) {
     return Array.IndexOf( inBuf , (byte)'\n' ) + 1;
 }
 
 if ( args.Length >= 2 && args[0] == "server" ) {
     var listen = new TCPListen( new IPEndPoint( IPAddress.Any , int.Parse( args[1] ) ) , ( conn , inBuf ) => {
-        int len = ParseLine( conn , inBuf );
+        int len = LineLength( inBuf );
         if ( len > 0 ) {
             Console.WriteLine( Encoding.UTF8.GetString( inBuf , 0 , len - 1 ) );
             conn.SendPacket( inBuf[..len] );
@@ -26,7 +26,7 @@ else if ( args.Length >= 4 && args[0] == "client" ) {
     int next = 3;
     var done = new ManualResetEventSlim();
     var client = new TCPCConn( new IPEndPoint( IPAddress.Parse( args[1] ) , int.Parse( args[2] ) ) , ( conn , inBuf ) => {
-        int len = ParseLine( conn , inBuf );
+        int len = LineLength( inBuf );
         if ( len > 0 ) {
             Console.WriteLine( Encoding.UTF8.GetString( inBuf , 0 , len - 1 ) );
             if ( ++next < args.Length )
