@@ -1,4 +1,4 @@
-// Stand-in for the WPF half of the LiveCharts chart library, which no registry serves: the
+// Stand-in for the WPF half of 001_Geared's chart library, which no registry serves: the
 // chart control, the series base classes and the point view base that 001_Geared calls, with
 // plain bodies. Nothing here draws; the host's layout and rendering are not rebuilt.
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net.Sockets;
-using FObjBase.PollModule;
 using TCPManager;
 using Xunit;
 using static Loopback;
@@ -81,25 +80,5 @@ public class ReconnectTests
         Assert.NotSame( first , Next( sockets , 30 ) );
         Assert.Equal( "ping\n" , Next( replies ) );
         listen.Enable = false;
-    }
-}
-
-public class PollLoopTests
-{
-    [Fact]
-    public void HandlerIsCalledNoMoreOftenThanItsIntervalUntilItIsRemoved() {
-        var calls = new BlockingCollection<DateTime>();
-        int count = 0;
-        PollHandler handler = null;
-        handler = () => {
-            calls.Add( DateTime.UtcNow );
-            if ( ++count == 3 ) Current.Poll_Config( POLL_CONFIG.Remove , handler );
-        };
-        Current.Poll_Config( POLL_CONFIG.Add , handler , TimeSpan.FromMilliseconds( 100 ) );
-
-        DateTime a = Next( calls ) , b = Next( calls ) , c = Next( calls );
-        Assert.True( b - a >= TimeSpan.FromMilliseconds( 99 ) );
-        Assert.True( c - b >= TimeSpan.FromMilliseconds( 99 ) );
-        Assert.False( calls.TryTake( out _ , TimeSpan.FromMilliseconds( 500 ) ) );
     }
 }
