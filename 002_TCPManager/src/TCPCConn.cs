@@ -65,8 +65,10 @@ namespace TCPManager
         /// (重/启)启 - 状态初始化，核心初始化
         /// </summary>
         void ReStart() {
-            // Every restart makes a new socket, because a closed socket cannot connect again.
+            // Every restart makes a new socket, because a closed socket cannot connect again, and
+            // drops the input left from the old one.
             this.sock = new Socket( AddressFamily.InterNetwork , SocketType.Stream , ProtocolType.Tcp );
+            this.in_buffer.Clear();
             this.sock.Blocking = false;
             this.state = STATE.Not_Connect;
             Current.Poll_Config( POLL_CONFIG.Add , onpoll_func ,TimeSpan.FromMilliseconds(1) );
@@ -93,6 +95,8 @@ namespace TCPManager
                     }
                     catch ( SocketException e ) {
                         if ( e.SocketErrorCode != System.Net.Sockets.SocketError.WouldBlock ) {
+                            Stop();
+                            ReStart();
                             this.conn_delay_time = DateTime.Now;
                             state = STATE.Err_Connect;
                             break;
@@ -114,11 +118,14 @@ namespace TCPManager
                         IsConnected = true;
                     }
                     else {
-                        // A failed attempt leaves the socket writable but not connected (Connected
-                        // is read after the Poll, so a connection made in between is not taken for
-                        // a failure); it goes back to Not_Connect at once, on the same socket.
-                        if ( sock.Poll( 0 , SelectMode.SelectWrite ) && !sock.Connected ) {
-                            state = STATE.Not_Connect;
+                        // A failed attempt shows as an error, or as writable but not connected
+                        // (Connected is read after the Poll, so a connection made in between is not
+                        // taken for a failure); it waits in Err_Connect, then tries on a new socket.
+                        if ( sock.Poll( 0 , SelectMode.SelectError ) || sock.Poll( 0 , SelectMode.SelectWrite ) && !sock.Connected ) {
+                            Stop();
+                            ReStart();
+                            this.conn_delay_time = DateTime.Now;
+                            state = STATE.Err_Connect;
                         }
                     }
                     break;

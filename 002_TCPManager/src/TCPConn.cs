@@ -236,14 +236,20 @@ namespace TCPManager
                     }
                 }
                 else {
-                    // The parser sees a copy and is called once per poll with new data, so at most
-                    // one packet is removed per poll; leftover bytes wait for the next arrival.
-                    int parsedSize = ParsePacket( this , in_buffer.ToArray() );
-                    if ( parsedSize > 0 ) {
-                        in_buffer.RemoveRange( 0 , parsedSize );
-                    }
+                    // The parser sees a copy and is called again while it takes whole packets, so
+                    // packets that arrive together are all handled; -1 ends the connection.
+                    int parsedSize;
+                    do {
+                        parsedSize = ParsePacket( this , in_buffer.ToArray() );
+                        if ( parsedSize > 0 ) {
+                            in_buffer.RemoveRange( 0 , parsedSize );
+                        }
+                    } while ( parsedSize > 0 && in_buffer.Count > 0 );
+                    if ( parsedSize < 0 )
+                        result = -1;
                 }
-                if ( result == 0 ) {
+                // A connection that the parser closed has no socket left to send on.
+                if ( result == 0 && enable ) {
                     int ciSend = Send_Poll2();
                     if ( ciSend < 0 )
                         result = -1;//连接出错

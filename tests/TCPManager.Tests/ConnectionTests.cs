@@ -19,12 +19,14 @@ public class ConnectionTests
         listen.Enable = true;
         var client = OneReplyClient( ep , new BlockingCollection<string>() );
         client.ConnectEvent += conn => {
-            if ( conn.IsConnected ) conn.SendPacket( Bytes( "hello\n" ) );
+            if ( conn.IsConnected ) conn.SendPacket( Bytes( "hello\nworld\n" ) );
         };
         client.Enable = true;
 
         Assert.Equal( (true, true) , Next( accepted ) );
         Assert.Equal( "hello\n" , Next( lines ) );
+        // Both packets came in one burst; the second is parsed without waiting for more input.
+        Assert.Equal( "world\n" , Next( lines ) );
         listen.Enable = false;
     }
 
@@ -92,9 +94,12 @@ public class ConnectionTests
             connected.Set();
             conn.SendPacket( Bytes( "hello\n" ) );
         };
+        Socket refused = client.sock;
         client.Enable = true;
 
         Assert.False( connected.Wait( TimeSpan.FromSeconds( 2 ) ) );
+        // A failed attempt is not retried on its socket.
+        Assert.NotSame( refused , client.sock );
         var listen = EchoServer( ep , null );
         listen.Enable = true;
         Assert.Equal( "hello\n" , Next( replies ) );
@@ -150,6 +155,35 @@ public class ConnectionTests
         Assert.True( done.Wait( TimeSpan.FromSeconds( 10 ) ) );
         Assert.Equal( new[] { true , false } , events );
         Assert.Throws<ObjectDisposedException>( () => client.sock.Available );
+        listen.Enable = false;
+    }
+
+    [Fact]
+    public void ConnectionClosedByItsParserWithAReplyQueuedLeavesThePollLoopRunning() {
+        var ep = FreeEndPoint();
+        var listen = EchoServer( ep , null );
+        listen.Enable = true;
+        var events = new BlockingCollection<bool>();
+        var client = new TCPCConn( ep , ( conn , inBuf ) => {
+            conn.SendPacket( Bytes( "bye\n" ) );
+            conn.Enable = false;
+            return inBuf.Length;
+        } );
+        client.ConnectEvent += conn => {
+            events.Add( conn.IsConnected );
+            if ( conn.IsConnected ) conn.SendPacket( Bytes( "hello\n" ) );
+        };
+        client.Enable = true;
+        Assert.True( Next( events ) );
+        Assert.False( Next( events ) );
+
+        var replies = new BlockingCollection<string>();
+        var second = OneReplyClient( ep , replies );
+        second.ConnectEvent += conn => {
+            if ( conn.IsConnected ) conn.SendPacket( Bytes( "again\n" ) );
+        };
+        second.Enable = true;
+        Assert.Equal( "again\n" , Next( replies ) );
         listen.Enable = false;
     }
 

@@ -81,4 +81,30 @@ public class ReconnectTests
         Assert.Equal( "ping\n" , Next( replies ) );
         listen.Enable = false;
     }
+
+    [Fact]
+    public void ClientEndsConnectionOnParseErrorAndStartsAgainWithoutTheBadBytes() {
+        var ep = FreeEndPoint();
+        var listen = EchoServer( ep , null );
+        listen.Enable = true;
+        var replies = new BlockingCollection<string>();
+        int connects = 0;
+        var client = new TCPCConn( ep , ( conn , inBuf ) => {
+            int len = LineLength( inBuf );
+            if ( len > 0 ) {
+                if ( Text( inBuf , len ) == "bad\n" ) return -1;
+                replies.Add( Text( inBuf , len ) );
+                conn.Enable = false;
+            }
+            return len;
+        } );
+        client.ConnectEvent += conn => {
+            if ( conn.IsConnected ) conn.SendPacket( Bytes( ++connects == 1 ? "bad\n" : "good\n" ) );
+        };
+        client.Enable = true;
+
+        Assert.Equal( "good\n" , Next( replies ) );
+        Assert.Equal( 2 , connects );
+        listen.Enable = false;
+    }
 }
