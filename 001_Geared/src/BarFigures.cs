@@ -73,12 +73,18 @@ internal class BarFigures
 		this.rectangle.DrawRectangle(animate, speed);
 		if (animate)
 		{
-			// The animated path moves the top wick all the way to bottomBound and leaves the
-			// bottom wick alone, unlike the unanimated path, which splits the wick at the body.
+			// Both paths split the wick at the body.
 			this.topFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, this.GetTopBound()), speed));
-			this.topSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, this.GetBottomBound()), speed));
+			this.topSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, (this.GetStartValue() < this.GetEndValue()) ? this.GetStartValue() : this.GetEndValue()), speed));
+			this.bottomFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, (this.GetStartValue() > this.GetEndValue()) ? this.GetStartValue() : this.GetEndValue()), speed));
+			this.bottomSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, this.GetBottomBound()), speed));
 			return;
 		}
+		// Animations of an earlier animated call hold their end values over what is set below.
+		this.topFigure.BeginAnimation(PathFigure.StartPointProperty, null);
+		this.topSegment.BeginAnimation(LineSegment.PointProperty, null);
+		this.bottomFigure.BeginAnimation(PathFigure.StartPointProperty, null);
+		this.bottomSegment.BeginAnimation(LineSegment.PointProperty, null);
 		this.topFigure.StartPoint = new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, this.GetTopBound());
 		this.topSegment.Point = new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, (this.GetStartValue() < this.GetEndValue()) ? this.GetStartValue() : this.GetEndValue());
 		this.bottomFigure.StartPoint = new Point(this.GetOriginX() + this.GetBarWidth() / 2.0, (this.GetStartValue() > this.GetEndValue()) ? this.GetStartValue() : this.GetEndValue());

@@ -140,6 +140,8 @@ internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 			if (base.DataLabel != null)
 			{
 				base.DataLabel.UpdateLayout();
+				base.DataLabel.BeginAnimation(Canvas.LeftProperty, null);
+				base.DataLabel.BeginAnimation(Canvas.TopProperty, null);
 				Canvas.SetTop(base.DataLabel, getLabelTop());
 				Canvas.SetLeft(base.DataLabel, getLabelLeft());
 			}

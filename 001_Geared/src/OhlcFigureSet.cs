@@ -115,6 +115,13 @@ internal class OhlcFigureSet
 			closeSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth(), GetMidY()), speed));
 			return;
 		}
+		// Animations of an earlier animated call hold their end values over what is set below.
+		highLowFigure.BeginAnimation(PathFigure.StartPointProperty, null);
+		highLowSegment.BeginAnimation(LineSegment.PointProperty, null);
+		openFigure.BeginAnimation(PathFigure.StartPointProperty, null);
+		openSegment.BeginAnimation(LineSegment.PointProperty, null);
+		closeFigure.BeginAnimation(PathFigure.StartPointProperty, null);
+		closeSegment.BeginAnimation(LineSegment.PointProperty, null);
 		highLowFigure.StartPoint = new Point(GetLeft() + GetWidth() / 2.0, GetHighY());
 		highLowSegment.Point = new Point(GetLeft() + GetWidth() / 2.0, GetLowY());
 		openFigure.StartPoint = new Point(GetLeft(), GetBaseY());

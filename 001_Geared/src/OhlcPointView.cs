@@ -138,6 +138,8 @@ internal class OhlcPointView : PointView, IOhlcPointView, IChartPointView
 				base.DataLabel.UpdateLayout();
 				double left = ClampLabelLeft(current.ChartLocation.X - base.DataLabel.ActualWidth * 0.5, chart);
 				double top = ClampLabelTop(current.ChartLocation.Y - base.DataLabel.ActualHeight * 0.5, chart);
+				base.DataLabel.BeginAnimation(Canvas.LeftProperty, null);
+				base.DataLabel.BeginAnimation(Canvas.TopProperty, null);
 				Canvas.SetTop(base.DataLabel, top);
 				Canvas.SetLeft(base.DataLabel, left);
 			}

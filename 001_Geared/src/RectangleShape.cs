@@ -54,6 +54,11 @@ internal class RectangleShape
 			this.topRightSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(this.GetOrigin().X + this.GetWidth(), this.GetOrigin().Y), speed));
 			return;
 		}
+		// Animations of an earlier animated call hold their end values over what is set below.
+		this.outline.BeginAnimation(PathFigure.StartPointProperty, null);
+		this.bottomLeftSegment.BeginAnimation(LineSegment.PointProperty, null);
+		this.bottomRightSegment.BeginAnimation(LineSegment.PointProperty, null);
+		this.topRightSegment.BeginAnimation(LineSegment.PointProperty, null);
 		this.outline.StartPoint = this.GetOrigin();
 		this.bottomLeftSegment.Point = new Point(this.GetOrigin().X, this.GetOrigin().Y + this.GetHeight());
 		this.bottomRightSegment.Point = new Point(this.GetOrigin().X + this.GetWidth(), this.GetOrigin().Y + this.GetHeight());

@@ -64,6 +64,8 @@ internal class ScatterPointView : PointView, IChartPointView, IScatterPointView
 				base.DataLabel.UpdateLayout();
 				double left = this.ClampLabelLeft(current.ChartLocation.X - base.DataLabel.ActualWidth * 0.5, chart);
 				double top = this.ClampLabelTop(current.ChartLocation.Y - base.DataLabel.ActualHeight * 0.5, chart);
+				base.DataLabel.BeginAnimation(Canvas.LeftProperty, null);
+				base.DataLabel.BeginAnimation(Canvas.TopProperty, null);
 				Canvas.SetTop(base.DataLabel, top);
 				Canvas.SetLeft(base.DataLabel, left);
 			}

@@ -42,6 +42,7 @@ internal class SeriesLinePath
             double y = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint.Y, AxisOrientation.Y, series_0.Model.Chart, series_0.ScalesYAt);
             if (series_0.Model.Chart.View.DisableAnimations)
 			{
+				this.Figure.BeginAnimation(PathFigure.StartPointProperty, null);
 				this.Figure.StartPoint = new Point(x, y);
 			}
 			else

@@ -97,12 +97,17 @@ internal class StepPointView : PointView, IChartPointView, IStepPointView
 		}
 		if (chart.View.DisableAnimations)
 		{
+			// Animations of an earlier animated call hold their end values over what is set below.
+			this.GetBaseSegment().BeginAnimation(LineSegment.PointProperty, null);
+			this.GetValueSegment().BeginAnimation(LineSegment.PointProperty, null);
 			// The base segment stops DeltaY above the value point, which draws the vertical riser
 			// of the step.
 			this.GetBaseSegment().Point = new Point(current.ChartLocation.X, current.ChartLocation.Y - this.DeltaY);
 			this.GetValueSegment().Point = new Point(current.ChartLocation.X, current.ChartLocation.Y);
 			if (this.GetMarkerPath() != null)
 			{
+				this.GetMarkerPath().BeginAnimation(Canvas.LeftProperty, null);
+				this.GetMarkerPath().BeginAnimation(Canvas.TopProperty, null);
 				Canvas.SetLeft(this.GetMarkerPath(), current.ChartLocation.X - this.GetMarkerPath().Width / 2.0);
 				Canvas.SetTop(this.GetMarkerPath(), current.ChartLocation.Y - this.GetMarkerPath().Height / 2.0);
 			}

@@ -31,16 +31,16 @@ namespace LiveCharts.Geared
     {
         /// <summary>
         /// Static and shared by every GearedValues of every T, so it holds the chart of the
-        /// collection initialized most recently. Dispose only clears that one subscription entry.
+        /// collection initialized most recently. Dispose only detaches that one chart's handlers.
         /// </summary>
         private static Chart Chart;
 
         /// <summary>
-        /// Marks charts whose mouse handlers are already attached, so that a second series or a
-        /// redraw does not attach them again.
+        /// Holds, for each chart whose mouse handlers are already attached, the action that
+        /// detaches them, so that a second series or a redraw does not attach them again.
         /// </summary>
-        private static readonly Dictionary<Chart, bool> ChartSuscriptions = 
-            new Dictionary<Chart, bool>();
+        private static readonly Dictionary<Chart, Action> ChartSuscriptions = 
+            new Dictionary<Chart, Action>();
 
         /// <summary>
         /// Initializes an instance of type <see cref="GearedValues{T}"/>
@@ -120,6 +120,8 @@ namespace LiveCharts.Geared
         {
             Trackers = null;
 
+            Action detach;
+            if (Chart != null && ChartSuscriptions.TryGetValue(Chart, out detach)) detach();
             if (Chart != null) ChartSuscriptions.Remove(Chart);
             Chart = null;
         }
@@ -164,7 +166,7 @@ namespace LiveCharts.Geared
             {
                 // The handlers close over this instance's fields, so hover state for the whole
                 // chart is tracked by the first collection initialized on it.
-                chart.MouseMove += (sender, e) =>
+                MouseEventHandler onMouseMove = (sender, e) =>
                 {
                     // Move events closer than 50 ms to the last one handled are ignored, because
                     // each hit test enumerates the points of every series.
@@ -190,7 +192,7 @@ namespace LiveCharts.Geared
                     PreviousPointMoved = null;
                 };
 
-                chart.MouseDown += (sender, e) =>
+                MouseButtonEventHandler onMouseDown = (sender, e) =>
                 {
                     var viewer = (Chart)sender;
                     var downChartPoint = GetHoverableChartPoint(viewer, e.GetPosition(viewer.DrawMargin));
@@ -198,7 +200,13 @@ namespace LiveCharts.Geared
                     if (downChartPoint != null) viewer.OnDataClick(downChartPoint.View, downChartPoint);
                 };
 
-                ChartSuscriptions[chart] = true;
+                chart.MouseMove += onMouseMove;
+                chart.MouseDown += onMouseDown;
+                ChartSuscriptions[chart] = () =>
+                {
+                    chart.MouseMove -= onMouseMove;
+                    chart.MouseDown -= onMouseDown;
+                };
             }
 
             // After SetLimits the limits are fixed until RemoveLimits is called, so the scan over

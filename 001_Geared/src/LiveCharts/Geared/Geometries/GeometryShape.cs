@@ -46,6 +46,10 @@ namespace LiveCharts.Geared.Geometries
                 return;
             }
 
+            // Animations of an earlier animated call hold their end values over what is set below.
+            figure.BeginAnimation(PathFigure.StartPointProperty, null);
+            upperHalf.BeginAnimation(ArcSegment.PointProperty, null);
+            lowerHalf.BeginAnimation(ArcSegment.PointProperty, null);
             figure.StartPoint = left;
             upperHalf.Point = right;
             lowerHalf.Point = left;
