@@ -28,53 +28,52 @@ internal class SeriesLinePath
 		set;
 	}
 	/// <summary>
-	/// brush_0 is used as the fill and brush_1 as the stroke. The figure start follows the first
-	/// point, or a default ChartPoint when the series has none.
+	/// The figure start follows the first point, or a default ChartPoint when the series has none.
 	/// </summary>
-	public void UpdateSeries(Brush brush_0, Brush brush_1, LiveCharts.Wpf.Series series_0)
+	public void UpdateSeries(Brush fill, Brush stroke, LiveCharts.Wpf.Series series)
 	{
-		if (this.Figure != null && series_0.Values != null)
+		if (this.Figure != null && series.Values != null)
 		{
             // Runs before the Drawn check, so on the first call Figure is still null and this
             // block is skipped; the start point is set directly at the end instead.
-            ChartPoint chartPoint = series_0.ActualValues.GetPoints(series_0).FirstOrDefault<ChartPoint>() ?? new ChartPoint();
-            double x = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint.X, AxisOrientation.X, series_0.Model.Chart, series_0.ScalesXAt);
-            double y = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint.Y, AxisOrientation.Y, series_0.Model.Chart, series_0.ScalesYAt);
-            if (series_0.Model.Chart.View.DisableAnimations)
+            ChartPoint chartPoint = series.ActualValues.GetPoints(series).FirstOrDefault<ChartPoint>() ?? new ChartPoint();
+            double x = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint.X, AxisOrientation.X, series.Model.Chart, series.ScalesXAt);
+            double y = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint.Y, AxisOrientation.Y, series.Model.Chart, series.ScalesYAt);
+            if (series.Model.Chart.View.DisableAnimations)
 			{
 				this.Figure.BeginAnimation(PathFigure.StartPointProperty, null);
 				this.Figure.StartPoint = new Point(x, y);
 			}
 			else
 			{
-				this.Figure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(x, y), series_0.Model.Chart.View.AnimationsSpeed));
+				this.Figure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(x, y), series.Model.Chart.View.AnimationsSpeed));
 			}
 		}
 		if (this.Drawn)
 		{
 			// Re-attaches the existing path in case the chart swapped its draw margin, then
 			// refreshes its styling from the series.
-			series_0.Model.Chart.View.EnsureElementBelongsToCurrentDrawMargin(this.Path);
-			this.Path.Stroke = brush_1;
-			this.Path.StrokeThickness = series_0.StrokeThickness;
-			this.Path.Fill = brush_0;
-			this.Path.Visibility = series_0.Visibility;
-			this.Path.StrokeDashArray = series_0.StrokeDashArray;
+			series.Model.Chart.View.EnsureElementBelongsToCurrentDrawMargin(this.Path);
+			this.Path.Stroke = stroke;
+			this.Path.StrokeThickness = series.StrokeThickness;
+			this.Path.Fill = fill;
+			this.Path.Visibility = series.Visibility;
+			this.Path.StrokeDashArray = series.StrokeDashArray;
 			// The path takes the series z-index so series overlap in the same order as their
 			// controls.
-			Panel.SetZIndex(this.Path, Panel.GetZIndex(series_0));
+			Panel.SetZIndex(this.Path, Panel.GetZIndex(series));
 			this.Drawn = true;
 			return;
 		}
 		this.Path = new System.Windows.Shapes.Path
 		{
-			Stroke = brush_1,
-			StrokeThickness = series_0.StrokeThickness,
-			Fill = brush_0,
-			Visibility = series_0.Visibility,
-			StrokeDashArray = series_0.StrokeDashArray
+			Stroke = stroke,
+			StrokeThickness = series.StrokeThickness,
+			Fill = fill,
+			Visibility = series.Visibility,
+			StrokeDashArray = series.StrokeDashArray
 		};
-		Panel.SetZIndex(this.Path, Panel.GetZIndex(series_0));
+		Panel.SetZIndex(this.Path, Panel.GetZIndex(series));
 		PathGeometry pathGeometry = new PathGeometry
 		{
 			FillRule = System.Windows.Media.FillRule.Nonzero
@@ -82,10 +81,10 @@ internal class SeriesLinePath
 		this.Figure = new PathFigure();
 		pathGeometry.Figures.Add(this.Figure);
 		this.Path.Data = pathGeometry;
-		series_0.Model.Chart.View.EnsureElementBelongsToCurrentDrawMargin(this.Path);
-        ChartPoint chartPoint2 = series_0.ActualValues.GetPoints(series_0).FirstOrDefault<ChartPoint>() ?? new ChartPoint();
-        double x2 = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint2.X, AxisOrientation.X, series_0.Model.Chart, series_0.ScalesXAt);
-        double y2 = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint2.Y, AxisOrientation.Y, series_0.Model.Chart, series_0.ScalesYAt);
+		series.Model.Chart.View.EnsureElementBelongsToCurrentDrawMargin(this.Path);
+        ChartPoint chartPoint2 = series.ActualValues.GetPoints(series).FirstOrDefault<ChartPoint>() ?? new ChartPoint();
+        double x2 = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint2.X, AxisOrientation.X, series.Model.Chart, series.ScalesXAt);
+        double y2 = LiveCharts.ChartFunctions.ToDrawMargin(chartPoint2.Y, AxisOrientation.Y, series.Model.Chart, series.ScalesYAt);
 		this.Figure.StartPoint = new Point(x2, y2);
 		this.Drawn = true;
 	}
