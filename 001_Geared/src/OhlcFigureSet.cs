@@ -5,7 +5,7 @@ using System.Windows.Media.Animation;
 
 /// <summary>
 /// Holds the three figures of one OHLC tick: a vertical high-low line, an open tick to the left of
-/// centre at baseY, and a close tick to the right at midY. For example, left 10 and width 8 put the
+/// centre at openY, and a close tick to the right at closeY. For example, left 10 and width 8 put the
 /// vertical line at x 14, the open tick from 10 to 14 and the close tick from 14 to 18.
 /// </summary>
 internal class OhlcFigureSet
@@ -22,11 +22,11 @@ internal class OhlcFigureSet
 
 	private LineSegment closeSegment;
 
-	private double baseY;
+	private double openY;
 
 	private double highY;
 
-	private double midY;
+	private double closeY;
 
 	private double lowY;
 
@@ -34,11 +34,11 @@ internal class OhlcFigureSet
 
 	private double left;
 
-	public double GetBaseY() => baseY;
+	public double GetOpenY() => openY;
 
-	public void SetBaseY(double value)
+	public void SetOpenY(double value)
 	{
-		baseY = value;
+		openY = value;
 	}
 
 	public double GetHighY()
@@ -51,14 +51,14 @@ internal class OhlcFigureSet
 		highY = value;
 	}
 
-	public double GetMidY()
+	public double GetCloseY()
 	{
-		return midY;
+		return closeY;
 	}
 
-	public void SetMidY(double value)
+	public void SetCloseY(double value)
 	{
-		midY = value;
+		closeY = value;
 	}
 
 	public double GetLowY()
@@ -109,10 +109,10 @@ internal class OhlcFigureSet
 		{
 			highLowFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetHighY()), speed));
 			highLowSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetLowY()), speed));
-			openFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft(), GetBaseY()), speed));
-			openSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetBaseY()), speed));
-			closeFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetMidY()), speed));
-			closeSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth(), GetMidY()), speed));
+			openFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft(), GetOpenY()), speed));
+			openSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetOpenY()), speed));
+			closeFigure.BeginAnimation(PathFigure.StartPointProperty, new PointAnimation(new Point(GetLeft() + GetWidth() / 2.0, GetCloseY()), speed));
+			closeSegment.BeginAnimation(LineSegment.PointProperty, new PointAnimation(new Point(GetLeft() + GetWidth(), GetCloseY()), speed));
 			return;
 		}
 		// Animations of an earlier animated call hold their end values over what is set below.
@@ -124,10 +124,10 @@ internal class OhlcFigureSet
 		closeSegment.BeginAnimation(LineSegment.PointProperty, null);
 		highLowFigure.StartPoint = new Point(GetLeft() + GetWidth() / 2.0, GetHighY());
 		highLowSegment.Point = new Point(GetLeft() + GetWidth() / 2.0, GetLowY());
-		openFigure.StartPoint = new Point(GetLeft(), GetBaseY());
-		openSegment.Point = new Point(GetLeft() + GetWidth() / 2.0, GetBaseY());
-		closeFigure.StartPoint = new Point(GetLeft() + GetWidth() / 2.0, GetMidY());
-		closeSegment.Point = new Point(GetLeft() + GetWidth(), GetMidY());
+		openFigure.StartPoint = new Point(GetLeft(), GetOpenY());
+		openSegment.Point = new Point(GetLeft() + GetWidth() / 2.0, GetOpenY());
+		closeFigure.StartPoint = new Point(GetLeft() + GetWidth() / 2.0, GetCloseY());
+		closeSegment.Point = new Point(GetLeft() + GetWidth(), GetCloseY());
 	}
 
 	/// <summary>

@@ -51,8 +51,8 @@ internal class OhlcPointView : PointView, IOhlcPointView, IChartPointView
 		if (base.IsNew)
 		{
 			GetFigureSet().SetHighY(StartReference);
-			GetFigureSet().SetBaseY(StartReference);
-			GetFigureSet().SetMidY(StartReference);
+			GetFigureSet().SetOpenY(StartReference);
+			GetFigureSet().SetCloseY(StartReference);
 			GetFigureSet().SetLowY(StartReference);
 			GetFigureSet().SetLeft(Left);
 			GetFigureSet().SetWidth(Width);
@@ -96,9 +96,9 @@ internal class OhlcPointView : PointView, IOhlcPointView, IChartPointView
 		GetFigureSet().SetWidth(Width);
 		GetFigureSet().SetLeft(Left);
 		// Open drives the left tick and Close the right tick.
-		GetFigureSet().SetBaseY(Open);
+		GetFigureSet().SetOpenY(Open);
 		GetFigureSet().SetHighY(High);
-		GetFigureSet().SetMidY(Close);
+		GetFigureSet().SetCloseY(Close);
 		GetFigureSet().SetLowY(Low);
 		if (drawnAsIncreasing != (Open <= Close))
 		{
@@ -165,8 +165,7 @@ internal class OhlcPointView : PointView, IOhlcPointView, IChartPointView
 		PathFigure[] figures = GetFigureSet().GetFigures();
 		foreach (PathFigure figure in figures)
 		{
-			PathGeometry[] targets = geometries;
-			foreach (PathGeometry pathGeometry in targets)
+			foreach (PathGeometry pathGeometry in geometries)
 			{
 				pathGeometry.Figures.Remove(figure);
 			}
