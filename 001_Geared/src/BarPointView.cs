@@ -15,7 +15,7 @@ using LiveCharts.Wpf.Points;
 /// </summary>
 internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 {
-	private RectangleShape barFigures;
+	private RectangleShape rectangleShape;
 
 	private BarLabelPosition labelPosition;
 
@@ -27,11 +27,11 @@ internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 
 	public double ZeroReference { get; set; }
 
-	public RectangleShape GetBarFigures() => barFigures;
+	public RectangleShape GetRectangleShape() => rectangleShape;
 
-	public void SetBarFigures(RectangleShape value)
+	public void SetRectangleShape(RectangleShape value)
 	{
-		barFigures = value;
+		rectangleShape = value;
 	}
 
 	public BarLabelPosition GetLabelPosition() => labelPosition;
@@ -54,14 +54,14 @@ internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 		if (base.IsNew)
 		{
 			// A new bar starts with zero height at ZeroReference, so it grows from the baseline.
-			GetBarFigures().SetOrigin(new Point(Data.Left, ZeroReference));
-			GetBarFigures().SetWidth(Data.Width);
-			GetBarFigures().SetHeight(0.0);
-			GetBarFigures().DrawRectangle(false, TimeSpan.Zero);
+			GetRectangleShape().SetOrigin(new Point(Data.Left, ZeroReference));
+			GetRectangleShape().SetWidth(Data.Width);
+			GetRectangleShape().SetHeight(0.0);
+			GetRectangleShape().DrawRectangle(false, TimeSpan.Zero);
 			// The geometry is kept so RemoveFromView can take the outline out again. It stays null
 			// if the bar was never drawn.
 			strokeGeometry = (PathGeometry)((GColumnSeries)current.SeriesView).ShapesStroke.Path.Data;
-			strokeGeometry.Figures.Add(GetBarFigures().GetOutline());
+			strokeGeometry.Figures.Add(GetRectangleShape().GetOutline());
 			if (base.DataLabel != null)
 			{
 				Canvas.SetTop(base.DataLabel, ZeroReference);
@@ -131,12 +131,12 @@ internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 			}
 			return left;
 		};
-		GetBarFigures().SetWidth(Data.Width);
-		GetBarFigures().SetHeight(Data.Height);
-		GetBarFigures().SetOrigin(new Point(Data.Left, Data.Top));
+		GetRectangleShape().SetWidth(Data.Width);
+		GetRectangleShape().SetHeight(Data.Height);
+		GetRectangleShape().SetOrigin(new Point(Data.Left, Data.Top));
 		if (chart.View.DisableAnimations)
 		{
-			GetBarFigures().DrawRectangle(false, TimeSpan.Zero);
+			GetRectangleShape().DrawRectangle(false, TimeSpan.Zero);
 			if (base.DataLabel != null)
 			{
 				base.DataLabel.UpdateLayout();
@@ -156,7 +156,7 @@ internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 				base.DataLabel.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(getLabelTop(), animationsSpeed));
 			}
 
-			GetBarFigures().DrawRectangle(true, animationsSpeed);
+			GetRectangleShape().DrawRectangle(true, animationsSpeed);
 		}
 	}
 
@@ -165,7 +165,7 @@ internal class BarPointView : PointView, IChartPointView, IRectanglePointView
 		chart.View.RemoveFromDrawMargin(base.DataLabel);
 		if (strokeGeometry != null)
 		{
-			strokeGeometry.Figures.Remove(GetBarFigures().GetOutline());
+			strokeGeometry.Figures.Remove(GetRectangleShape().GetOutline());
 		}
 	}
 

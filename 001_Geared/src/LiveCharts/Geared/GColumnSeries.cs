@@ -20,7 +20,7 @@ namespace LiveCharts.Geared
             var view = PointViews.Get(this, point, label, () =>
             {
                 var bar = new BarPointView();
-                bar.SetBarFigures(new RectangleShape());
+                bar.SetRectangleShape(new RectangleShape());
                 return bar;
             });
             view.SetLabelPosition(LabelsPosition);
