@@ -1,8 +1,7 @@
 using System;
 
 /// <summary>
-/// Plain holder of a start/end range with a tag and an index; nothing checks that Start is not
-/// greater than End.
+/// Plain holder of a point's X and Y with the value it was evaluated from (Tag) and its index.
 /// </summary>
 internal class ValueBox<T> 
 {
@@ -13,40 +12,40 @@ internal class ValueBox<T>
 	/// </summary>
 	public ValueBox(ValueBox<T> point)
 	{
-		this.Start = point.Start;
-		this.End = point.End;
+		this.X = point.X;
+		this.Y = point.Y;
 		this.Tag = point.Tag;
 		this.Index = point.Index;
 	}
-	private double start;
+	private double x;
 
-	private double end;
+	private double y;
 
 	private T tag;
 
 	private int index;
 
-	public double Start
+	public double X
 	{
 		get
 		{
-			return this.start;
+			return this.x;
 		}
 		set
 		{
-			this.start = value;
+			this.x = value;
 		}
 	}
 
-	public double End
+	public double Y
 	{
 		get
 		{
-			return this.end;
+			return this.y;
 		}
 		set
 		{
-			this.end = value;
+			this.y = value;
 		}
 	}
 

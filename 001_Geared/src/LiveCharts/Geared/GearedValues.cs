@@ -644,8 +644,8 @@ namespace LiveCharts.Geared
             var previous = 0d;
             var extremes = new[]
             {
-                new ValueBox<T> {End = double.PositiveInfinity},
-                new ValueBox<T> {End = double.NegativeInfinity}
+                new ValueBox<T> {Y = double.PositiveInfinity},
+                new ValueBox<T> {Y = double.NegativeInfinity}
             };
             var tracker = GetTracker(series);
             var skipped = 0;
@@ -746,14 +746,14 @@ namespace LiveCharts.Geared
                         lastIndex = i;
                         extremes = new[]
                         {
-                            new ValueBox<T> {End = double.PositiveInfinity},
-                            new ValueBox<T> {End = double.NegativeInfinity}
+                            new ValueBox<T> {Y = double.PositiveInfinity},
+                            new ValueBox<T> {Y = double.NegativeInfinity}
                         };
                     }
                     else
                     {
                         //the skipped points are represented by their min and max values
-                        foreach (var box in extremes.OrderBy(x => x.Start).ToArray())
+                        foreach (var box in extremes.OrderBy(x => x.X).ToArray())
                         {
                             var c2 = GetObservedChartPoint(isClass, tracker, box.Index, box.Tag);
                             c2.Gci = tracker.Gci;
@@ -775,8 +775,8 @@ namespace LiveCharts.Geared
                         // maximum.
                         extremes = new[]
                         {
-                            new ValueBox<T> {Start = chartPoint.X, Index = i, Tag = gparam, End = chartPoint.Y},
-                            new ValueBox<T> {Start = chartPoint.X, Index = i, Tag = gparam, End = chartPoint.Y}
+                            new ValueBox<T> {X = chartPoint.X, Index = i, Tag = gparam, Y = chartPoint.Y},
+                            new ValueBox<T> {X = chartPoint.X, Index = i, Tag = gparam, Y = chartPoint.Y}
                         };
                         previous = current;
                         reduced = true;
@@ -786,19 +786,19 @@ namespace LiveCharts.Geared
                 }
 
                 //lets store the min and max values
-                if (chartPoint.Y < extremes[0].End)
+                if (chartPoint.Y < extremes[0].Y)
                 {
-                    extremes[0].End = chartPoint.Y;
-                    extremes[0].Start = chartPoint.X;
+                    extremes[0].Y = chartPoint.Y;
+                    extremes[0].X = chartPoint.X;
                     extremes[0].Tag = gparam;
                     extremes[0].Index = i;
                 }
                 // The test uses >= so that, when values are equal, the maximum takes the latest
                 // point. The minimum keeps the earliest.
-                if (chartPoint.Y >= extremes[1].End)
+                if (chartPoint.Y >= extremes[1].Y)
                 {
-                    extremes[1].End = chartPoint.Y;
-                    extremes[1].Start = chartPoint.X;
+                    extremes[1].Y = chartPoint.Y;
+                    extremes[1].X = chartPoint.X;
                     extremes[1].Tag = gparam;
                     extremes[1].Index = i;
                 }
@@ -841,12 +841,12 @@ namespace LiveCharts.Geared
             {
                 if (PointGeometry != null)
                 {
-                    ((Series)series).PointGeometry = PointGeometry;
+                    s.PointGeometry = PointGeometry;
                 }
             }
             else
             {
-                var geometry = ((Series)series).PointGeometry;
+                var geometry = s.PointGeometry;
                 if (geometry != null)
                 {
                     PointGeometry = geometry;
@@ -895,8 +895,8 @@ namespace LiveCharts.Geared
             var previous = 0d;
             var extremes = new[]
             {
-                new ValueBox<T> {Start = double.PositiveInfinity},
-                new ValueBox<T> {Start = double.NegativeInfinity}
+                new ValueBox<T> {X = double.PositiveInfinity},
+                new ValueBox<T> {X = double.NegativeInfinity}
             };
             var tracker = GetTracker(series);
             var skipped = 0;
@@ -986,14 +986,14 @@ namespace LiveCharts.Geared
                         lastIndex = i;
                         extremes = new[]
                         {
-                            new ValueBox<T> {Start = double.PositiveInfinity},
-                            new ValueBox<T> {Start = double.NegativeInfinity}
+                            new ValueBox<T> {X = double.PositiveInfinity},
+                            new ValueBox<T> {X = double.NegativeInfinity}
                         };
                     }
                     else
                     {
                         //the skipped points are represented by their min and max values
-                        foreach (var box in extremes.OrderBy(x => x.End).ToArray())
+                        foreach (var box in extremes.OrderBy(x => x.Y).ToArray())
                         {
                             var c2 = GetObservedChartPoint(isClass, tracker, box.Index, box.Tag);
                             c2.Gci = tracker.Gci;
@@ -1013,8 +1013,8 @@ namespace LiveCharts.Geared
 
                         extremes = new[]
                         {
-                            new ValueBox<T> {Start = chartPoint.X, Index = i, Tag = gparam, End = chartPoint.Y},
-                            new ValueBox<T> {Start = chartPoint.X, Index = i, Tag = gparam, End = chartPoint.Y}
+                            new ValueBox<T> {X = chartPoint.X, Index = i, Tag = gparam, Y = chartPoint.Y},
+                            new ValueBox<T> {X = chartPoint.X, Index = i, Tag = gparam, Y = chartPoint.Y}
                         };
                         previous = current;
                         reduced = true;
@@ -1024,17 +1024,17 @@ namespace LiveCharts.Geared
                 }
 
                 //lets store the min and max values
-                if (chartPoint.X < extremes[0].Start)
+                if (chartPoint.X < extremes[0].X)
                 {
-                    extremes[0].End = chartPoint.Y;
-                    extremes[0].Start = chartPoint.X;
+                    extremes[0].Y = chartPoint.Y;
+                    extremes[0].X = chartPoint.X;
                     extremes[0].Tag = gparam;
                     extremes[0].Index = i;
                 }
-                if (chartPoint.X >= extremes[1].Start)
+                if (chartPoint.X >= extremes[1].X)
                 {
-                    extremes[1].End = chartPoint.Y;
-                    extremes[1].Start = chartPoint.X;
+                    extremes[1].Y = chartPoint.Y;
+                    extremes[1].X = chartPoint.X;
                     extremes[1].Tag = gparam;
                     extremes[1].Index = i;
                 }
@@ -1070,12 +1070,12 @@ namespace LiveCharts.Geared
             {
                 if (PointGeometry != null)
                 {
-                    ((Series)series).PointGeometry = PointGeometry;
+                    s.PointGeometry = PointGeometry;
                 }
             }
             else
             {
-                var geometry = ((Series)series).PointGeometry;
+                var geometry = s.PointGeometry;
                 if (geometry != null)
                 {
                     PointGeometry = geometry;
@@ -1158,11 +1158,9 @@ namespace LiveCharts.Geared
 
             if (evaluator != null) return evaluator;
 
-            var cf = DefaultConfiguration =
+            return DefaultConfiguration =
                 DefaultConfiguration ??
                 (ChartCore.Configurations.GetConfig<T>(view.Model.SeriesOrientation) as IPointEvaluator<T>);
-
-            return cf;
         }
 
         /// <summary>
@@ -1362,14 +1360,13 @@ namespace LiveCharts.Geared
 
         /// <summary>
         /// Points are cached per tracker: by index for value types, by instance for reference
-        /// types, so a converted point is reused across redraws. The observable flag picks the
-        /// cache, and callers pass whether T is a class.
+        /// types, so a converted point is reused across redraws.
         /// </summary>
         private static ChartPoint GetObservedChartPoint(
-                bool observable, PointTracker state, int index, T gparam)
+                bool isClass, PointTracker state, int index, T gparam)
         {
             ChartPoint c;
-            if (!observable)
+            if (!isClass)
             {
                 if (state.Indexed.TryGetValue(index, out c)) return c;
                 c = new ChartPoint { Instance = gparam, Key = index };
