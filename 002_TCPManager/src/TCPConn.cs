@@ -153,12 +153,10 @@ namespace TCPManager
             int result;
 
             while ( true ) {
-                SocketException ewb;
                 try{
                     result = sock.Available;
                 }
-                catch ( SocketException e ) {
-                    ewb = e;
+                catch ( SocketException ) {
                     // An error before any byte arrived is reported as a failure; otherwise this
                     // call's bytes are reported first.
                     if ( recLen == 0 ) return -1;
@@ -187,8 +185,7 @@ namespace TCPManager
                 try{
                     result = sock.Receive( buffer );
                 }
-                catch ( SocketException e ) {
-                    ewb = e;
+                catch ( SocketException ) {
                     if ( recLen == 0 ) return -1;
                     return recLen;
                 }
